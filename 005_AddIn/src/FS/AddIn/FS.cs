@@ -1,0 +1,149 @@
+namespace AddIn
+{
+	public class MeasurementResult : IMeasurementResult
+	{
+		private int iMaxDataLength = 16;
+
+		private int iMaxDataLengthDist = 28;
+
+		private string _strMeasurement = string.Empty;
+
+		private const string _strRegExp = "S [SD]\\s*(?<Sign>[-]?)\\s*(?<Value>[0-9]+\\.?[0-9]*)\\s+(?<Unit>(N|kN))\\r\\n";
+
+		private const string _strRegExpMem = "S [SD] (?<ValueN>[0-9]{3})\\s[CT]:\\s*(?<Sign>[+-])\\s*(?<Value>[0-9]+\\.?[0-9]*)\\s+(?<Unit>(kN|N))\\s(?:Pass)?\\r\\n";
+
+		private const string _strRegExpDist = "(?<SignY>[01])(?<ValueY>[0-9]{3}.[0-9]{2})#{8}@(?<SignX>[+-])(?<ValueX>[0-9]+\\.?[0-9]*)(?<UnitX>[MI])@07";
+
+		public bool NewMeasurement(ref System.Collections.Generic.Queue<char> data, out double dValue, out string strUnit)
+		{
+			if (data.Count >= iMaxDataLength)
+			{
+				try
+				{
+					char c;
+					while ((c = data.Dequeue()) != '\r')
+					{
+						_strMeasurement += c.ToString();
+					}
+					_strMeasurement += c.ToString();
+					_strMeasurement += data.Dequeue().ToString();
+					System.Text.RegularExpressions.Regex regex = new System.Text.RegularExpressions.Regex("S [SD]\\s*(?<Sign>[-]?)\\s*(?<Value>[0-9]+\\.?[0-9]*)\\s+(?<Unit>(N|kN))\\r\\n");
+					System.Text.RegularExpressions.Match match = regex.Match(_strMeasurement);
+					_strMeasurement = string.Empty;
+					if (match.Success)
+					{
+						System.Text.RegularExpressions.Group group = match.Groups[regex.GroupNumberFromName("Sign")];
+						System.Text.RegularExpressions.Group group2 = match.Groups[regex.GroupNumberFromName("Value")];
+						dValue = double.Parse(group2.Value, System.Globalization.CultureInfo.InvariantCulture);
+						if (group.Value == "-")
+						{
+							dValue *= -1.0;
+						}
+						strUnit = "";
+						return true;
+					}
+				}
+				catch (System.Exception ex)
+				{
+					_ = ex.Message;
+				}
+			}
+			strUnit = "";
+			dValue = 0.0;
+			return false;
+		}
+
+		public bool NewMeasurementMem(ref System.Collections.Generic.Queue<char> data, out double dValue, out string strUnit, out int nValue)
+		{
+			if (data.Contains('\r'))
+			{
+				try
+				{
+					char c;
+					while ((c = data.Dequeue()) != '\n')
+					{
+						_strMeasurement += c.ToString();
+					}
+					_strMeasurement += c.ToString();
+					System.Text.RegularExpressions.Regex regex = new System.Text.RegularExpressions.Regex("S [SD] (?<ValueN>[0-9]{3})\\s[CT]:\\s*(?<Sign>[+-])\\s*(?<Value>[0-9]+\\.?[0-9]*)\\s+(?<Unit>(kN|N))\\s(?:Pass)?\\r\\n");
+					System.Text.RegularExpressions.Match match = regex.Match(_strMeasurement);
+					_strMeasurement = string.Empty;
+					if (match.Success)
+					{
+						System.Text.RegularExpressions.Group group = match.Groups[regex.GroupNumberFromName("Sign")];
+						System.Text.RegularExpressions.Group group2 = match.Groups[regex.GroupNumberFromName("Value")];
+						System.Text.RegularExpressions.Group group3 = match.Groups[regex.GroupNumberFromName("ValueN")];
+						dValue = double.Parse(group2.Value, System.Globalization.CultureInfo.InvariantCulture);
+						if (group.Value == "-")
+						{
+							dValue *= -1.0;
+						}
+						strUnit = "";
+						nValue = int.Parse(group3.Value, System.Globalization.CultureInfo.InvariantCulture);
+						return true;
+					}
+				}
+				catch (System.Exception ex)
+				{
+					_ = ex.Message;
+				}
+			}
+			strUnit = "";
+			dValue = 0.0;
+			nValue = 0;
+			return false;
+		}
+
+		public bool NewMeasurementDist(ref System.Collections.Generic.Queue<char> data, out double dValue, out string strUnit, out double dDisplacement, out string strUnitDist)
+		{
+			if (data.Count > iMaxDataLengthDist)
+			{
+				if (data.Contains('\n'))
+				{
+					char c;
+					while ((c = data.Dequeue()) != '\n')
+					{
+						_strMeasurement += c.ToString();
+					}
+					System.Text.RegularExpressions.Regex regex = new System.Text.RegularExpressions.Regex("(?<SignY>[01])(?<ValueY>[0-9]{3}.[0-9]{2})#{8}@(?<SignX>[+-])(?<ValueX>[0-9]+\\.?[0-9]*)(?<UnitX>[MI])@07");
+					System.Text.RegularExpressions.Match match = regex.Match(_strMeasurement);
+					_strMeasurement = string.Empty;
+					if (match.Success)
+					{
+						System.Text.RegularExpressions.Group group = match.Groups[regex.GroupNumberFromName("SignY")];
+						System.Text.RegularExpressions.Group group2 = match.Groups[regex.GroupNumberFromName("ValueY")];
+						System.Text.RegularExpressions.Group group3 = match.Groups[regex.GroupNumberFromName("SignX")];
+						System.Text.RegularExpressions.Group group4 = match.Groups[regex.GroupNumberFromName("ValueX")];
+						System.Text.RegularExpressions.Group group5 = match.Groups[regex.GroupNumberFromName("UnitX")];
+						dValue = double.Parse(group2.Value, System.Globalization.CultureInfo.InvariantCulture);
+						if (group.Value == "0")
+						{
+							dValue *= -1.0;
+						}
+						strUnit = "";
+						dDisplacement = double.Parse(group4.Value, System.Globalization.CultureInfo.InvariantCulture) / 100.0;
+						if (group3.Value == "-")
+						{
+							dDisplacement *= -1.0;
+						}
+						if (group5.Value == "I")
+						{
+							dDisplacement *= 25.4;
+						}
+						strUnitDist = "mm";
+						return true;
+					}
+				}
+				else
+				{
+					data.Clear();
+				}
+			}
+			dValue = 0.0;
+			strUnit = "";
+			dDisplacement = 0.0;
+			strUnitDist = "";
+			return false;
+		}
+	}
+}
