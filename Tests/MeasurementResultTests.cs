@@ -51,6 +51,7 @@ namespace AddIn
         [InlineData("DA", _strMem)]
         [InlineData("FH200", _strMem)]
         [InlineData("FH2K", _strMem)]
+        [InlineData("DCELL", _strMem)]
         [InlineData("FS", "S S 001 C: +   1.194 N Pass\r\nS S 002 T: -   2.5 kN \r\n")]
         [InlineData("FT", _strMem)]
         public void NewMeasurementMemReadsTwoRecords(string strAddIn, string strStream)
@@ -68,6 +69,7 @@ namespace AddIn
         [InlineData("DA", "1015.22########@###+###12345###@7\0" + "0123.45########@###-#####1234@7\0", 15.22, "", 123.45, -123.45, "", -12.34)]
         [InlineData("FH200", "00152.2########@+0000.500M@07\r\n10020.0########@-0001.000I@07\r\n", -152.2, "", 0.5, 20, "", -25.4)]
         [InlineData("FH2K", "100503#########@+0015.48M@06\r\n000020#########@-0001.00I@06\r\n", 503, "", 0.1548, -20, "", -0.254)]
+        [InlineData("DCELL", _strFsDist, 15.22, "", 12.345, -0.5, "", -254)]
         [InlineData("FS", _strFsDist, 15.22, "", 12.345, -0.5, "", -254)]
         [InlineData("FT", "\u000241590200012345####@###+###12345###@7\0" + "\u000241561200000050####@-00000007@7\0", 123.45, "N", 123.45, -0.5, "lb", -0.07)]
         public void NewMeasurementDistReadsForceAndDisplacementInMm(string strAddIn, string strStream,

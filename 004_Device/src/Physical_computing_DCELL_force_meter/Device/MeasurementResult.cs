@@ -8,8 +8,8 @@ namespace AddIn
     {
         // - NEWTON measurement regexp
         private const string _strRegExp = @"(?<Sign>[-]?)(?<Value>[0-9]+\.?[0-9]*)\s(?<Unit>[N])\r";
-        private const string _strRegExpDist = @"";
-        private const string _strRegExpMem = @"";
+        private const string _strRegExpDist = @"(?<SignY>[01])(?<ValueY>[0-9]{3}.[0-9]{2})#{8}@(?<SignX>[+-])(?<ValueX>[0-9]+\.?[0-9]*)(?<UnitX>[MI])@07";
+        private const string _strRegExpMem = @"(?<ValueN>[0-9]{3})[CT]:\s*(?<Sign>[+-])\s*(?<Value>[0-9]*\.[0-9]*)\s+(?<Unit>[N])\r\n";
 
         /// <summary>
         /// Gets a new measurement from data
