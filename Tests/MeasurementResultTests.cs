@@ -26,7 +26,7 @@ namespace AddIn
             _ => new FT::AddIn.MeasurementResult(),
         };
 
-        // the second frame of each stream is the negative one, and for dist the one in inch
+        // each stream holds a negative frame and, where the gauge sends inch, a frame in inch
         [Theory]
         [InlineData("DA", "CW : +  1.234 N-m\r\nCCW: -  0.567 N-m\r\n", 1.234, "", -0.567, "")]
         [InlineData("FH200", "10022.600012.4", 22.6, "", -12.4, "")]
