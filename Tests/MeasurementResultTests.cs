@@ -26,7 +26,8 @@ namespace AddIn
             _ => new FT::AddIn.MeasurementResult(),
         };
 
-        // each stream holds a negative frame and, where the gauge sends inch, a frame in inch
+        // each stream holds a negative frame and, where the gauge sends inch, a frame in inch;
+        // a stream that starts with stray bytes, as when the port opens mid-frame, is read too
         [Theory]
         [InlineData("DA", "CW : +  1.234 N-m\r\nCCW: -  0.567 N-m\r\n", 1.234, "", -0.567, "")]
         [InlineData("FH200", "10022.600012.4", 22.6, "", -12.4, "")]
@@ -34,6 +35,10 @@ namespace AddIn
         [InlineData("DCELL", "12.34 N\r-5.6 N\r", 12.34, "", -5.6, "")]
         [InlineData("FS", "S S    12.34 N\r\nS D    -1.5 kN\r\n", 12.34, "", -1.5, "")]
         [InlineData("FT", "\u000241590200012345\u000241551200000050\u0002", 123.45, "N", -0.5, "kg")]
+        [InlineData("DA", "xCW : +  1.234 N-m\r\nCCW: -  0.567 N-m\r\n", 1.234, "", -0.567, "")]
+        [InlineData("FH200", "x10022.600012.4", 22.6, "", -12.4, "")]
+        [InlineData("FS", "xS S    12.34 N\r\nS D    -1.5 kN\r\n", 12.34, "", -1.5, "")]
+        [InlineData("FT", "xx\u000241590200012345\u000241551200000050\u0002", 123.45, "N", -0.5, "kg")]
         public void NewMeasurementReadsTwoFrames(string strAddIn, string strStream, double dFirst, string strFirstUnit, double dSecond, string strSecondUnit)
         {
             IMeasurementResult result = AddIn(strAddIn);
@@ -45,6 +50,7 @@ namespace AddIn
             Assert.True(result.NewMeasurement(ref data, out dValue, out strUnit));
             Assert.Equal(dSecond, dValue, 9);
             Assert.Equal(strSecondUnit, strUnit);
+            Assert.Equal(new[] { dFirst, dSecond }, ReadByCharacter(AddIn(strAddIn), "value", strStream));
         }
 
         [Theory]
@@ -54,6 +60,10 @@ namespace AddIn
         [InlineData("DCELL", _strMem)]
         [InlineData("FS", "S S 001 C: +   1.194 N Pass\r\nS S 002 T: -   2.5 kN \r\n")]
         [InlineData("FT", _strMem)]
+        [InlineData("DA", "x" + _strMem)]
+        [InlineData("FH200", "x" + _strMem)]
+        [InlineData("FH2K", "x" + _strMem)]
+        [InlineData("FT", "x" + _strMem)]
         public void NewMeasurementMemReadsTwoRecords(string strAddIn, string strStream)
         {
             IMeasurementResult result = AddIn(strAddIn);
@@ -63,6 +73,7 @@ namespace AddIn
             Assert.Equal((1, 1.194), (nValue, dValue));
             Assert.True(result.NewMeasurementMem(ref data, out dValue, out _, out nValue));
             Assert.Equal((2, -2.5), (nValue, dValue));
+            Assert.Equal(new[] { 1.194, -2.5 }, ReadByCharacter(AddIn(strAddIn), "mem", strStream));
         }
 
         [Theory]
@@ -88,14 +99,36 @@ namespace AddIn
             Assert.Equal(strSecondUnit, strUnit);
             Assert.Equal(dSecondDisplacement, dDisplacement, 9);
             Assert.Equal("mm", strUnitDist);
+            Assert.Equal(new[] { dFirst, dSecond }, ReadByCharacter(AddIn(strAddIn), "dist", strStream));
         }
 
-        private static bool Call(IMeasurementResult result, string strCall, Queue<char> data) => strCall switch
+        private static bool Call(IMeasurementResult result, string strCall, Queue<char> data) => Call(result, strCall, data, out _);
+
+        private static bool Call(IMeasurementResult result, string strCall, Queue<char> data, out double dValue) => strCall switch
         {
-            "value" => result.NewMeasurement(ref data, out _, out _),
-            "mem" => result.NewMeasurementMem(ref data, out _, out _, out _),
-            _ => result.NewMeasurementDist(ref data, out _, out _, out _, out _),
+            "value" => result.NewMeasurement(ref data, out dValue, out _),
+            "mem" => result.NewMeasurementMem(ref data, out dValue, out _, out _),
+            _ => result.NewMeasurementDist(ref data, out dValue, out _, out _, out _),
         };
+
+        // a real port hands the stream on in pieces: feed it one character at a time, as Host feeds each piece
+        private static List<double> ReadByCharacter(IMeasurementResult result, string strCall, string strStream)
+        {
+            var data = new Queue<char>();
+            var values = new List<double>();
+            foreach (char c in strStream)
+            {
+                data.Enqueue(c);
+                int iCount;
+                do
+                {
+                    iCount = data.Count;
+                    if (Call(result, strCall, data, out double dValue))
+                        values.Add(dValue);
+                } while (data.Count != iCount);
+            }
+            return values;
+        }
 
         [Theory]
         [InlineData("DA")]
@@ -119,8 +152,8 @@ namespace AddIn
         [InlineData("FH2K", "value", "x12345")]
         [InlineData("DCELL", "value", "noise noise")]
         [InlineData("FT", "value", "noise without stx at all")]
-        [InlineData("DA", "mem", "noise without a line end")]
-        [InlineData("FT", "dist", "noise without a NUL at its end at all")]
+        [InlineData("DA", "mem", "noise longer than a record without a line end")]
+        [InlineData("FT", "dist", "noise longer than a distance frame without a NUL at its end")]
         public void NoiseWithoutFrameEndIsDiscarded(string strAddIn, string strCall, string strNoise)
         {
             var data = new Queue<char>(strNoise);

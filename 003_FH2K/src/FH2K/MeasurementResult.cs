@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using System.Globalization;
+using System.Linq;
 
 namespace AddIn
 {
@@ -51,8 +52,11 @@ namespace AddIn
         // Mindestlänge in [Byte] für die Auswertung
         private int iMaxDataLength = 6;
 
+        // Mindestlänge in [Byte] für die Auswertung des Speichers
+        private int iMaxDataLengthMem = 25;
+
         // Mindestlänge in [Byte] für die Auswertung der Längung
-        private int iMaxDataLengthDist = 28;
+        private int iMaxDataLengthDist = 29;
 
         // Werte der Messung
         private string _strMeasurement = string.Empty;
@@ -159,9 +163,9 @@ namespace AddIn
         {
             // Laenge der Datenqueue der seriellen Schnittstelle
             // ist bereits mindestens so gross, dass gemessene Werte in der Queue angekommen sind!
-            if (data.Count >= iMaxDataLength)
+            if (data.Count >= iMaxDataLengthMem)
             {
-                if (data.Contains(Convert.ToChar(13)))
+                if (data.SkipWhile(c => c != Convert.ToChar(13)).Count() > 1)
                 {
                     char cByte;
 
@@ -209,7 +213,7 @@ namespace AddIn
                         return true;
                     }
                 }
-                else
+                else if (!data.Contains(Convert.ToChar(13)))
                 {
                     // ungueltige Daten entfernen
                     data.Clear();

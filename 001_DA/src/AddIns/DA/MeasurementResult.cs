@@ -1,6 +1,7 @@
 using System.Text.RegularExpressions;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
 using System;
 using System.ComponentModel.Design;
 
@@ -9,7 +10,8 @@ namespace AddIn
     public class MeasurementResult : IMeasurementResult
     {
         private int iMaxDataLength = 19;
-        private int iMaxDataLengthDist = 28;
+        private int iMaxDataLengthMem = 25;
+        private int iMaxDataLengthDist = 33;
         private string _strMeasurement = string.Empty;
         private const string _strRegExp = @"(?:CCW|CW\s|\s*):\s*(?<Sign>[+-]|\s)\s*(?<Value>[0-9]+\.?[0-9]*)\s*(?<Unit>N-m)\r\n";
         private const string _strRegExpMem = @"(?<ValueN>[0-9]{3})[CT]:\s*(?<Sign>[+-])\s*(?<Value>[0-9]*\.[0-9]*)\s+(?<Unit>[N])\r\n";
@@ -20,7 +22,7 @@ namespace AddIn
             Regex r;
             Match m;
     
-            if(data.Count >= iMaxDataLength)
+            if(data.Count >= iMaxDataLength && data.SkipWhile(c => c != '\r').Count() != 1)
             {
                 try
                 {
@@ -66,10 +68,10 @@ namespace AddIn
             Regex r;
             Match m;
 
-            if (data.Count >= iMaxDataLength)
+            if (data.Count >= iMaxDataLengthMem)
             {
 
-                if (data.Contains('\r'))
+                if (data.SkipWhile(c => c != '\r').Count() > 1)
                 {
                     char c;
                     while ((c = data.Dequeue()) != '\r')
@@ -99,7 +101,7 @@ namespace AddIn
                         return true;
                     }
                 }
-                else
+                else if (!data.Contains('\r'))
                 {
                     data.Clear();
                 }
@@ -115,7 +117,7 @@ namespace AddIn
             Regex r;
             Match m;
 
-            if (data.Count > iMaxDataLengthDist)
+            if (data.Count > iMaxDataLengthDist || data.Contains('\0'))
             {
                 if (data.Contains('\0'))
                 {

@@ -20,8 +20,8 @@ namespace AddIn
         /// <returns>True is success; otherwise false</returns>
         public bool NewMeasurement(ref Queue<char> data, out double dValue, out string strUnit)
         {
-            // Only works if there are more than iMaxDataLength elements in the buffer
-            if (data.Count >= iMaxDataLength)
+            // Only works if a whole reading or more than iMaxDataLength elements are in the buffer
+            if (data.Count >= iMaxDataLength || data.Contains('\r'))
             {
                 if (data.Contains('\r'))
                 {
@@ -104,8 +104,8 @@ namespace AddIn
 
         public bool NewMeasurementDist(ref Queue<char> data, out double dValue, out string strUnit, out double dDisplacement, out string strUnitDist)
         {
-            //Only works if there are more than iMaxDataLengthDist elements in the buffer
-            if (data.Count > iMaxDataLengthDist)
+            //Only works if a whole frame or more than iMaxDataLengthDist elements are in the buffer
+            if (data.Count > iMaxDataLengthDist || data.Contains('\n'))
             {
                 if (data.Contains('\n'))
                 {
@@ -160,8 +160,8 @@ namespace AddIn
         }
 
         // - Max. number of characters that a measurement should use (for buffer validation)
-        int iMaxDataLength = 6;
-        int iMaxDataLengthDist = 28;
+        int iMaxDataLength = 11;
+        int iMaxDataLengthDist = 30;
         // - Stores the actual measurement value
         string _strMeasurement = string.Empty;
     };

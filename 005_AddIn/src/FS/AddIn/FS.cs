@@ -4,7 +4,7 @@ namespace AddIn
 	{
 		private int iMaxDataLength = 16;
 
-		private int iMaxDataLengthDist = 28;
+		private int iMaxDataLengthDist = 30;
 
 		private string _strMeasurement = string.Empty;
 
@@ -16,7 +16,7 @@ namespace AddIn
 
 		public bool NewMeasurement(ref System.Collections.Generic.Queue<char> data, out double dValue, out string strUnit)
 		{
-			if (data.Count >= iMaxDataLength)
+			if (data.Count >= iMaxDataLength && System.Linq.Enumerable.Count(System.Linq.Enumerable.SkipWhile(data, c => c != '\r')) != 1)
 			{
 				try
 				{
@@ -55,7 +55,7 @@ namespace AddIn
 
 		public bool NewMeasurementMem(ref System.Collections.Generic.Queue<char> data, out double dValue, out string strUnit, out int nValue)
 		{
-			if (data.Contains('\r'))
+			if (data.Contains('\n'))
 			{
 				try
 				{
@@ -96,7 +96,7 @@ namespace AddIn
 
 		public bool NewMeasurementDist(ref System.Collections.Generic.Queue<char> data, out double dValue, out string strUnit, out double dDisplacement, out string strUnitDist)
 		{
-			if (data.Count > iMaxDataLengthDist)
+			if (data.Count > iMaxDataLengthDist || data.Contains('\n'))
 			{
 				if (data.Contains('\n'))
 				{

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using System.Globalization;
+using System.Linq;
 
 namespace AddIn
 {
@@ -15,7 +16,8 @@ namespace AddIn
         /// minimum length to analyse the incoming data
         /// </summary>
         private int iMaxDataLength = 15;
-        private int iMaxDataLengthDist = 28;
+        private int iMaxDataLengthMem = 25;
+        private int iMaxDataLengthDist = 38;
         /// <summary>
         /// regexp to analyse the incoming serial mesurement data e.g. (stx)(415!)  
         /// </summary>
@@ -44,7 +46,7 @@ namespace AddIn
         {
             if (data.Count > iMaxDataLength)
             {
-                if (data.Contains((char)0x02))
+                if (data.SkipWhile(ch => ch != (char)0x02).Count() >= iMaxDataLength)
                 {
                     char c;
                     do
@@ -83,7 +85,7 @@ namespace AddIn
                         return true;
                     }
                 }
-                else
+                else if (!data.Contains((char)0x02))
                 {
                     // Discard Data
                     data.Clear();
@@ -98,9 +100,9 @@ namespace AddIn
         /// </summary>
         public bool NewMeasurementMem(ref Queue<char> data, out double dValue, out string strUnit, out int nValue)
         {
-            if(data.Count>=iMaxDataLength)
+            if(data.Count>=iMaxDataLengthMem)
             {
-                if(data.Contains('\r'))
+                if(data.SkipWhile(ch => ch != '\r').Count() > 1)
                 {
                     char c;
                     do
@@ -129,7 +131,7 @@ namespace AddIn
                         return true;
                     }
                 }
-                else
+                else if (!data.Contains('\r'))
                 {
                     data.Clear();
                 }
@@ -141,7 +143,7 @@ namespace AddIn
 
         public bool NewMeasurementDist(ref Queue<char> data, out double dValue, out string strUnit,out double dDisplacement, out string strUnitDist)
         {
-            if(data.Count>iMaxDataLengthDist)
+            if(data.Count>iMaxDataLengthDist || data.Contains((char)0x00))
             {
                 if(data.Contains((char)0x00))
                 {

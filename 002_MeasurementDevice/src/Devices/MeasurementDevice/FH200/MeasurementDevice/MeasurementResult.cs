@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using System.Globalization;
+using System.Linq;
 
 namespace AddIn
 {
@@ -20,7 +21,8 @@ namespace AddIn
 
         private int iMaxDataLength = 7;
         private int iDigits = 1;
-        private int iMaxDataLengthDist = 28;
+        private int iMaxDataLengthMem = 25;
+        private int iMaxDataLengthDist = 30;
         /// <summary>
         /// dequeue from data incoming characters up to the decimal point and the following digits
         /// returns true only if a prober messurement String is captured (value with sign)
@@ -39,8 +41,8 @@ namespace AddIn
             }
             else
             {
-                // There is at least one decimal point in the queue, try to get it and parse it
-                if (data.Contains('.'))
+                // There is at least one decimal point with its digits in the queue, try to get it and parse it
+                if (data.SkipWhile(c => c != '.').Count() > iDigits)
                 {
                     String strData = String.Empty;
                     char chNext;
@@ -85,7 +87,7 @@ namespace AddIn
 
         public bool NewMeasurementMem(ref Queue<Char> data, out Double dValue, out String strUnit, out int nValue)
         {
-            if (data.Count < iMaxDataLength)
+            if (data.Count < iMaxDataLengthMem)
             {
                 strUnit = "";
                 dValue = 0d;
@@ -94,7 +96,7 @@ namespace AddIn
             }
             else
             {
-                if (data.Contains('\r'))
+                if (data.SkipWhile(c => c != '\r').Count() > 1)
                 {
                     // There is at least one CR/LF in the queue, try to get it and parse it
                     String strData = String.Empty;
@@ -124,7 +126,7 @@ namespace AddIn
                         return true;
                     }
                 }
-                else
+                else if (!data.Contains('\r'))
                 {
                     data.Clear();
                 }
