@@ -1,3 +1,9 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Text.RegularExpressions;
+
 namespace AddIn
 {
 	public class MeasurementResult : IMeasurementResult
@@ -14,9 +20,9 @@ namespace AddIn
 
 		private const string _strRegExpDist = "(?<SignY>[01])(?<ValueY>[0-9]{3}.[0-9]{2})#{8}@(?<SignX>[+-])(?<ValueX>[0-9]+\\.?[0-9]*)(?<UnitX>[MI])@07";
 
-		public bool NewMeasurement(ref System.Collections.Generic.Queue<char> data, out double dValue, out string strUnit)
+		public bool NewMeasurement(ref Queue<char> data, out double dValue, out string strUnit)
 		{
-			if (data.Count >= iMaxDataLength && System.Linq.Enumerable.Count(System.Linq.Enumerable.SkipWhile(data, c => c != '\r')) != 1)
+			if (data.Count >= iMaxDataLength && data.SkipWhile(c => c != '\r').Count() != 1)
 			{
 				try
 				{
@@ -27,14 +33,14 @@ namespace AddIn
 					}
 					_strMeasurement += c.ToString();
 					_strMeasurement += data.Dequeue().ToString();
-					System.Text.RegularExpressions.Regex regex = new System.Text.RegularExpressions.Regex("S [SD]\\s*(?<Sign>[-]?)\\s*(?<Value>[0-9]+\\.?[0-9]*)\\s+(?<Unit>(N|kN))\\r\\n");
-					System.Text.RegularExpressions.Match match = regex.Match(_strMeasurement);
+					Regex regex = new Regex(_strRegExp);
+					Match match = regex.Match(_strMeasurement);
 					_strMeasurement = string.Empty;
 					if (match.Success)
 					{
-						System.Text.RegularExpressions.Group group = match.Groups[regex.GroupNumberFromName("Sign")];
-						System.Text.RegularExpressions.Group group2 = match.Groups[regex.GroupNumberFromName("Value")];
-						dValue = double.Parse(group2.Value, System.Globalization.CultureInfo.InvariantCulture);
+						Group group = match.Groups[regex.GroupNumberFromName("Sign")];
+						Group group2 = match.Groups[regex.GroupNumberFromName("Value")];
+						dValue = double.Parse(group2.Value, CultureInfo.InvariantCulture);
 						if (group.Value == "-")
 						{
 							dValue *= -1.0;
@@ -43,9 +49,8 @@ namespace AddIn
 						return true;
 					}
 				}
-				catch (System.Exception ex)
+				catch (Exception)
 				{
-					_ = ex.Message;
 				}
 			}
 			strUnit = "";
@@ -53,7 +58,7 @@ namespace AddIn
 			return false;
 		}
 
-		public bool NewMeasurementMem(ref System.Collections.Generic.Queue<char> data, out double dValue, out string strUnit, out int nValue)
+		public bool NewMeasurementMem(ref Queue<char> data, out double dValue, out string strUnit, out int nValue)
 		{
 			if (data.Contains('\n'))
 			{
@@ -65,27 +70,26 @@ namespace AddIn
 						_strMeasurement += c.ToString();
 					}
 					_strMeasurement += c.ToString();
-					System.Text.RegularExpressions.Regex regex = new System.Text.RegularExpressions.Regex("S [SD] (?<ValueN>[0-9]{3})\\s[CT]:\\s*(?<Sign>[+-])\\s*(?<Value>[0-9]+\\.?[0-9]*)\\s+(?<Unit>(kN|N))\\s(?:Pass)?\\r\\n");
-					System.Text.RegularExpressions.Match match = regex.Match(_strMeasurement);
+					Regex regex = new Regex(_strRegExpMem);
+					Match match = regex.Match(_strMeasurement);
 					_strMeasurement = string.Empty;
 					if (match.Success)
 					{
-						System.Text.RegularExpressions.Group group = match.Groups[regex.GroupNumberFromName("Sign")];
-						System.Text.RegularExpressions.Group group2 = match.Groups[regex.GroupNumberFromName("Value")];
-						System.Text.RegularExpressions.Group group3 = match.Groups[regex.GroupNumberFromName("ValueN")];
-						dValue = double.Parse(group2.Value, System.Globalization.CultureInfo.InvariantCulture);
+						Group group = match.Groups[regex.GroupNumberFromName("Sign")];
+						Group group2 = match.Groups[regex.GroupNumberFromName("Value")];
+						Group group3 = match.Groups[regex.GroupNumberFromName("ValueN")];
+						dValue = double.Parse(group2.Value, CultureInfo.InvariantCulture);
 						if (group.Value == "-")
 						{
 							dValue *= -1.0;
 						}
 						strUnit = "";
-						nValue = int.Parse(group3.Value, System.Globalization.CultureInfo.InvariantCulture);
+						nValue = int.Parse(group3.Value, CultureInfo.InvariantCulture);
 						return true;
 					}
 				}
-				catch (System.Exception ex)
+				catch (Exception)
 				{
-					_ = ex.Message;
 				}
 			}
 			strUnit = "";
@@ -94,7 +98,7 @@ namespace AddIn
 			return false;
 		}
 
-		public bool NewMeasurementDist(ref System.Collections.Generic.Queue<char> data, out double dValue, out string strUnit, out double dDisplacement, out string strUnitDist)
+		public bool NewMeasurementDist(ref Queue<char> data, out double dValue, out string strUnit, out double dDisplacement, out string strUnitDist)
 		{
 			if (data.Count > iMaxDataLengthDist || data.Contains('\n'))
 			{
@@ -105,23 +109,23 @@ namespace AddIn
 					{
 						_strMeasurement += c.ToString();
 					}
-					System.Text.RegularExpressions.Regex regex = new System.Text.RegularExpressions.Regex("(?<SignY>[01])(?<ValueY>[0-9]{3}.[0-9]{2})#{8}@(?<SignX>[+-])(?<ValueX>[0-9]+\\.?[0-9]*)(?<UnitX>[MI])@07");
-					System.Text.RegularExpressions.Match match = regex.Match(_strMeasurement);
+					Regex regex = new Regex(_strRegExpDist);
+					Match match = regex.Match(_strMeasurement);
 					_strMeasurement = string.Empty;
 					if (match.Success)
 					{
-						System.Text.RegularExpressions.Group group = match.Groups[regex.GroupNumberFromName("SignY")];
-						System.Text.RegularExpressions.Group group2 = match.Groups[regex.GroupNumberFromName("ValueY")];
-						System.Text.RegularExpressions.Group group3 = match.Groups[regex.GroupNumberFromName("SignX")];
-						System.Text.RegularExpressions.Group group4 = match.Groups[regex.GroupNumberFromName("ValueX")];
-						System.Text.RegularExpressions.Group group5 = match.Groups[regex.GroupNumberFromName("UnitX")];
-						dValue = double.Parse(group2.Value, System.Globalization.CultureInfo.InvariantCulture);
+						Group group = match.Groups[regex.GroupNumberFromName("SignY")];
+						Group group2 = match.Groups[regex.GroupNumberFromName("ValueY")];
+						Group group3 = match.Groups[regex.GroupNumberFromName("SignX")];
+						Group group4 = match.Groups[regex.GroupNumberFromName("ValueX")];
+						Group group5 = match.Groups[regex.GroupNumberFromName("UnitX")];
+						dValue = double.Parse(group2.Value, CultureInfo.InvariantCulture);
 						if (group.Value == "0")
 						{
 							dValue *= -1.0;
 						}
 						strUnit = "";
-						dDisplacement = double.Parse(group4.Value, System.Globalization.CultureInfo.InvariantCulture) / 100.0;
+						dDisplacement = double.Parse(group4.Value, CultureInfo.InvariantCulture) / 100.0;
 						if (group3.Value == "-")
 						{
 							dDisplacement *= -1.0;
