@@ -38,10 +38,10 @@ namespace AddIn
 					_strMeasurement = string.Empty;
 					if (match.Success)
 					{
-						Group group = match.Groups[regex.GroupNumberFromName("Sign")];
-						Group group2 = match.Groups[regex.GroupNumberFromName("Value")];
-						dValue = double.Parse(group2.Value, CultureInfo.InvariantCulture);
-						if (group.Value == "-")
+						Group groupSign = match.Groups[regex.GroupNumberFromName("Sign")];
+						Group groupValue = match.Groups[regex.GroupNumberFromName("Value")];
+						dValue = double.Parse(groupValue.Value, CultureInfo.InvariantCulture);
+						if (groupSign.Value == "-")
 						{
 							dValue *= -1.0;
 						}
@@ -75,16 +75,16 @@ namespace AddIn
 					_strMeasurement = string.Empty;
 					if (match.Success)
 					{
-						Group group = match.Groups[regex.GroupNumberFromName("Sign")];
-						Group group2 = match.Groups[regex.GroupNumberFromName("Value")];
-						Group group3 = match.Groups[regex.GroupNumberFromName("ValueN")];
-						dValue = double.Parse(group2.Value, CultureInfo.InvariantCulture);
-						if (group.Value == "-")
+						Group groupSign = match.Groups[regex.GroupNumberFromName("Sign")];
+						Group groupValue = match.Groups[regex.GroupNumberFromName("Value")];
+						Group groupValueN = match.Groups[regex.GroupNumberFromName("ValueN")];
+						dValue = double.Parse(groupValue.Value, CultureInfo.InvariantCulture);
+						if (groupSign.Value == "-")
 						{
 							dValue *= -1.0;
 						}
 						strUnit = "";
-						nValue = int.Parse(group3.Value, CultureInfo.InvariantCulture);
+						nValue = int.Parse(groupValueN.Value, CultureInfo.InvariantCulture);
 						return true;
 					}
 				}
@@ -114,23 +114,23 @@ namespace AddIn
 					_strMeasurement = string.Empty;
 					if (match.Success)
 					{
-						Group group = match.Groups[regex.GroupNumberFromName("SignY")];
-						Group group2 = match.Groups[regex.GroupNumberFromName("ValueY")];
-						Group group3 = match.Groups[regex.GroupNumberFromName("SignX")];
-						Group group4 = match.Groups[regex.GroupNumberFromName("ValueX")];
-						Group group5 = match.Groups[regex.GroupNumberFromName("UnitX")];
-						dValue = double.Parse(group2.Value, CultureInfo.InvariantCulture);
-						if (group.Value == "0")
+						Group groupSignY = match.Groups[regex.GroupNumberFromName("SignY")];
+						Group groupValueY = match.Groups[regex.GroupNumberFromName("ValueY")];
+						Group groupSignX = match.Groups[regex.GroupNumberFromName("SignX")];
+						Group groupValueX = match.Groups[regex.GroupNumberFromName("ValueX")];
+						Group groupUnitX = match.Groups[regex.GroupNumberFromName("UnitX")];
+						dValue = double.Parse(groupValueY.Value, CultureInfo.InvariantCulture);
+						if (groupSignY.Value == "0")
 						{
 							dValue *= -1.0;
 						}
 						strUnit = "";
-						dDisplacement = double.Parse(group4.Value, CultureInfo.InvariantCulture) / 100.0;
-						if (group3.Value == "-")
+						dDisplacement = double.Parse(groupValueX.Value, CultureInfo.InvariantCulture) / 100.0;
+						if (groupSignX.Value == "-")
 						{
 							dDisplacement *= -1.0;
 						}
-						if (group5.Value == "I")
+						if (groupUnitX.Value == "I")
 						{
 							dDisplacement *= 25.4;
 						}
