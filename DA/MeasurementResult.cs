@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System;
-using System.ComponentModel.Design;
 
 namespace AddIn
 {
@@ -34,9 +33,8 @@ namespace AddIn
                     _strMeasurement += c.ToString();
                     _strMeasurement += data.Dequeue().ToString();
                 }
-                catch (Exception e)
+                catch (Exception)
                 {
-                    var eMsg = e.Message;
                 }               
                 
                 r = new Regex(_strRegExp);
