@@ -116,13 +116,13 @@ namespace AddIn
                     {
                         Group gSign = match.Groups[reParser.GroupNumberFromName("Sign")];
                         Group gVal = match.Groups[reParser.GroupNumberFromName("Value")];
-                        Group gUnit = match.Groups[reParser.GroupNumberFromName("ValueN")];
+                        Group gValueN = match.Groups[reParser.GroupNumberFromName("ValueN")];
 
                         dValue = double.Parse(gVal.Value, CultureInfo.InvariantCulture);
                         if (gSign.Value == "-")
                             dValue *= -1;
                         strUnit = "";
-                        nValue = Int32.Parse(gUnit.Value, NumberStyles.Integer, CultureInfo.InvariantCulture);
+                        nValue = Int32.Parse(gValueN.Value, NumberStyles.Integer, CultureInfo.InvariantCulture);
                         return true;
                     }
                 }
