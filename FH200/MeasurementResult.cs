@@ -102,7 +102,7 @@ namespace AddIn
                     String strData = String.Empty;
                     char chNext;
                     // Build the string until we have the complete string
-                    while ((chNext = (char)data.Dequeue()) != '\r')
+                    while ((chNext = data.Dequeue()) != '\r')
                     {
                         strData += chNext.ToString();
                     }

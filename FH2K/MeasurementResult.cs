@@ -99,7 +99,7 @@ namespace AddIn
                     for (int i = 0; i < iMaxDataLength; i++)
                     {
                         // erstes Byte holen und aus der Queue entfernen
-                        char cByte = (char)data.Dequeue();
+                        char cByte = data.Dequeue();
 
                         // gemessene Werte dranhaengen
                         _strMeasurement += cByte.ToString();
@@ -180,7 +180,7 @@ namespace AddIn
                     _strMeasurement += cByte.ToString();
 
                     // Letztes Zeichen '10' noch hinzufügen
-                    _strMeasurement += (char)data.Dequeue();
+                    _strMeasurement += data.Dequeue();
 
                     // Werte identifizieren
                     Regex rx = new Regex(_strRegExpMem);

@@ -46,7 +46,7 @@ namespace AddIn
         {
             if (data.Count > iMaxDataLength)
             {
-                if (data.SkipWhile(ch => ch != (char)0x02).Count() >= iMaxDataLength)
+                if (data.SkipWhile(ch => ch != 0x02).Count() >= iMaxDataLength)
                 {
                     char c;
                     do
@@ -148,7 +148,7 @@ namespace AddIn
                 if(data.Contains((char)0x00))
                 {
                     char c;
-                    while ((c = data.Dequeue()) != (char)0x00)
+                    while ((c = data.Dequeue()) != 0x00)
                     {
                         _strMeasurement += c;
                     }
